@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace Clusters
+{
+    /// <summary>
+    /// English rules: a title counts as news through a list of verbs read from an embedded
+    /// resource.
+    /// </summary>
+    public class LanguageInspectorEn : LanguageInspector
+    {
+        private Dictionary<string, int> verbs;
+        object async = new object();
+
+        public LanguageInspectorEn()
+            : base("en")
+        {
+           
+        }
+
+        /// <summary>
+        /// Double-checked load, so only one thread reads the resource. The dictionary is assigned
+        /// before it is filled, so another thread can see it part-full.
+        /// </summary>
+        private void InitVerbs()
+        {
+            if (verbs == null)
+            {
+                lock (async)
+                {
+                    if (verbs == null)
+                    {
+                        verbs = new Dictionary<string, int>();
+                        using (Stream stream = GetType().Assembly.GetManifestResourceStream("Clusters.Verbs.en_verbs.txt"))
+                        using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
+                        {
+                            while (!reader.EndOfStream)
+                            {
+                                string s = reader.ReadLine().Trim();
+                                if (!string.IsNullOrEmpty(s))
+                                {
+                                    verbs[s] = 1;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }      
+            
+        /// <summary>
+        /// Exact, case-sensitive match against the verb list.
+        /// </summary>
+        protected override bool TestNewsWord(string text)
+        {
+            if (verbs == null)
+            {
+                InitVerbs();
+            }
+            return verbs.ContainsKey(text);
+        }    
+
+        public override Porter CreatePorter()
+        {
+            return new PorterEn();
+        }
+
+        public override bool IsTextChar(char ch)
+        {
+            return (ch >= 'a' && ch <= 'z') || (ch >= 'A' && ch <= 'Z');
+        }
+    }
+}
