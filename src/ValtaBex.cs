@@ -16,6 +16,7 @@ namespace Clusters
         private Command command;
         private bool titleMode;
         private int numFiles;    
+        private int numDocuments;
         private List<Category> categories;
         private List<Chapter> chapters;
         /// <summary>
@@ -219,11 +220,11 @@ namespace Clusters
                 {
                     LanguageInspector inspector = page.Language;
                     Document document = null;
-                    // Creation and insertion share the lock, so the Documents.Count index passed
-                    // in is unique and equals the document's position in the list.
+                    // The index is counted across all languages, so it stays unique when the
+                    // categories merge the documents of every language.
                     lock (inspector.Documents)
                     {
-                        document = new Document(fileName, inspector.ID, page.TitleText, page.Title, page.Time, inspector.Documents.Count);
+                        document = new Document(fileName, inspector.ID, page.TitleText, page.Title, page.Time, System.Threading.Interlocked.Increment(ref numDocuments));
                         inspector.Documents.Add(document);
                     }
                     // Word cells are built only for the clustering commands; languages and news
