@@ -45,25 +45,16 @@ namespace Clusters
         }
         /// <summary>
         /// Called by a finishing thread to start queued handlers in queue order while slots are
-        /// free; a handler leaves the queue only once it has started.
+        /// free; each leaves the queue as it starts, under one lock, so no two threads start the
+        /// same handler.
         /// </summary>
         private void RunHandlers()
         {
-            Handler[] hs = null;
-            lock(handlers)
+            lock (sync)
             {
-                hs = handlers.ToArray();
-            }
-            for(int i = 0; i < hs.Length; i++)
-            {
-                if (runCount == count) break;
-                Handler h = hs[i];
-                if(RunHandler(h))
+                while (handlers.Count > 0 && RunHandler(handlers[0]))
                 {
-                    lock(handlers)
-                    {
-                        handlers.Remove(h);
-                    }
+                    handlers.RemoveAt(0);
                 }
             }
         }
@@ -91,12 +82,16 @@ namespace Clusters
                 RunHandlers();
             }
         }
+        /// <summary>
+        /// Starts the handler if a slot is free, else queues it, under the lock that finishing
+        /// threads take to start queued work, so a queued handler is always started.
+        /// </summary>
         public void Add(object param, ParamHandler handler)
         {
             Handler h = new Handler(handler, param);
-            if(!RunHandler(h))
+            lock (sync)
             {
-                lock(handlers)
+                if (!RunHandler(h))
                 {
                     handlers.Add(h);
                 }

@@ -74,6 +74,22 @@ namespace Clusters.Tests
         }
 
         [Fact]
+        public void NewsListsEveryPageOnceOverManyFolders()
+        {
+            using (PageFolder folder = new PageFolder())
+            {
+                string[] names = Enumerable.Range(0, 216).Select(i => "2019110" + (1 + i / 72) + "/" + (i / 3 % 24).ToString("00") + "/p" + i + ".html").ToArray();
+                foreach (string name in names)
+                {
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.Combine(folder.Path, name)));
+                    folder.Add(name, "https://www.example.com/world/" + name, Bank, BankText, "Bank warns");
+                }
+
+                Assert.Equal(names.Select(System.IO.Path.GetFileName).OrderBy(n => n), PageFolder.Articles(folder.Run(Command.News)[0]).OrderBy(n => n));
+            }
+        }
+
+        [Fact]
         public void CategoriesFileArticlesByKeywords()
         {
             using (PageFolder folder = new PageFolder())
