@@ -178,21 +178,21 @@ namespace Clusters
         /// </summary>
         public void Add(Document document)
         {
-            // The Contains check runs outside the lock, so two threads adding the same article at
-            // once can both pass it; Add on the keyed list then rejects the second one.
-            if (!documents.Contains(document))
+            // Several threads add words to the same cell, so the check, the link and the count
+            // share the lock.
+            lock (documents)
             {
-                lock (documents)
+                if (!documents.Contains(document))
                 {
                     documents.Add(document);
-                }
 
-                lock (document.Cells)
-                {
-                    document.Cells.Add(this);
+                    lock (document.Cells)
+                    {
+                        document.Cells.Add(this);
+                    }
                 }
+                occurrenceNumber++;
             }
-            occurrenceNumber++; 
         }
 
         public override string ToString()
@@ -342,6 +342,7 @@ namespace Clusters
         public void Union(Chapter chapter)
         {
             topWeightDocument = null;
+            title = null;
             for (int i = 0; i < chapter.documents.Count; i++)
             {
                 Document doc = chapter.documents[i];

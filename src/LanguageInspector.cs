@@ -54,10 +54,14 @@ namespace Clusters
             {
                 return maxOccurrence;
             }
-            // Only raises the value; smaller assignments are ignored.
+            // Only raises the value; smaller assignments are ignored. Page readers set it from
+            // several threads, so the comparison and the write share a lock.
             set
             {
-                maxOccurrence = Math.Max(maxOccurrence, value);
+                lock (cells)
+                {
+                    maxOccurrence = Math.Max(maxOccurrence, value);
+                }
             }
         }
 
@@ -104,7 +108,7 @@ namespace Clusters
                 {
                     if (stopWords == null)
                     {
-                        stopWords = new Hashtable();
+                        Hashtable table = new Hashtable();
                         using (Stream stream = GetType().Assembly.GetManifestResourceStream("Clusters.StopWords." + id + ".txt"))
                         {
                             using (StreamReader sr = new StreamReader(stream, Encoding.UTF8))
@@ -112,10 +116,13 @@ namespace Clusters
                                 while (!sr.EndOfStream)
                                 {
                                     string l = sr.ReadLine().Trim();
-                                    stopWords[l] = 1;
+                                    table[l] = 1;
                                 }
                             }
                         }
+                        // Assigned only once filled, so that other threads never see a part-read
+                        // table.
+                        stopWords = table;
                     }
                 }
             }
@@ -321,14 +328,22 @@ namespace Clusters
         /// <summary>
         /// Splits categories into four slices for parallel calculation; the last slice takes the
         /// remainder. Then every document, or with chapters every busy document's chapter, left
-        /// without a category goes to a new "other" category.
+        /// without a category goes to the "other" category, made on the first call.
         /// </summary>
         public void CalculateCatigoryes(bool chapters)
         {
+            CategoryCalc cg = null;
             if (categories == null)
             {
                 categories = new List<CategoryCalc>();
                 InitCategories();
+            }
+            else
+            {
+                // A later call takes the "other" of the first out of the parallel pass and fills
+                // it again, so there is one.
+                cg = categories[categories.Count - 1];
+                categories.RemoveAt(categories.Count - 1);
             }
 
             ThreadPool tp = new ThreadPool(4);
@@ -353,7 +368,8 @@ namespace Clusters
             tp.Wait();
 
             // Added after the parallel pass so that "other" is never calculated itself.
-            CategoryCalc cg = new CategoryCalc("other", null);
+            if (cg == null)
+                cg = new CategoryCalc("other", null);
             Categories.Add(cg);
 
             foreach (var doc in Documents)
@@ -527,31 +543,39 @@ namespace Clusters
                         }
                     }
 
-                    foreach (DocCount d in dc)
+                    // Workers of other slices reach the same documents through shared cells, so
+                    // the seed and the documents that join it are claimed under one lock, each
+                    // only while still free.
+                    lock (async)
                     {
-                        var document = d.document;
-                        if (d.wordsCount >= minCount)
+                        if (doc.IsBusy)
+                            continue;
+                        foreach (DocCount d in dc)
                         {
-                            float porog = GetPorog(document.Cells, doc.Cells);
-                            // Share of the smaller cell set covered by common heavy cells, e.g. 6
-                            // shared of 10 is 0.6.
-                            if ((float)d.wordsCount / Math.Min(document.Cells.Count, doc.Cells.Count) > porog)
+                            var document = d.document;
+                            if (d.wordsCount >= minCount && !document.IsBusy)
                             {
-                                Compare(doc.Cells, document.Cells, chapter.Cells, minCount);
+                                float porog = GetPorog(document.Cells, doc.Cells);
+                                // Share of the smaller cell set covered by common heavy cells, e.g.
+                                // 6 shared of 10 is 0.6.
+                                if ((float)d.wordsCount / Math.Min(document.Cells.Count, doc.Cells.Count) > porog)
+                                {
+                                    Compare(doc.Cells, document.Cells, chapter.Cells, minCount);
 
-                                chapter.Documents.Add(document);
-                                document.Chapter = chapter;
+                                    chapter.Documents.Add(document);
+                                    document.Chapter = chapter;
+                                }
                             }
                         }
-                    }
 
-                    // A chapter is kept only when at least one other document joined the seed
-                    // document.
-                    if (chapter.Documents.Count > 0)
-                    {
-                        doc.Chapter = chapter;
-                        chapter.Documents.Add(doc);
-                        res.Add(chapter);
+                        // A chapter is kept only when at least one other document joined the seed
+                        // document.
+                        if (chapter.Documents.Count > 0)
+                        {
+                            doc.Chapter = chapter;
+                            chapter.Documents.Add(doc);
+                            res.Add(chapter);
+                        }
                     }
                 }
             }

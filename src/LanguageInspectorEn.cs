@@ -22,7 +22,7 @@ namespace Clusters
 
         /// <summary>
         /// Double-checked load, so only one thread reads the resource. The dictionary is assigned
-        /// before it is filled, so another thread can see it part-full.
+        /// only once filled, so another thread never sees it part-full.
         /// </summary>
         private void InitVerbs()
         {
@@ -32,7 +32,7 @@ namespace Clusters
                 {
                     if (verbs == null)
                     {
-                        verbs = new Dictionary<string, int>();
+                        Dictionary<string, int> table = new Dictionary<string, int>();
                         using (Stream stream = GetType().Assembly.GetManifestResourceStream("Clusters.Verbs.en_verbs.txt"))
                         using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
                         {
@@ -41,10 +41,11 @@ namespace Clusters
                                 string s = reader.ReadLine().Trim();
                                 if (!string.IsNullOrEmpty(s))
                                 {
-                                    verbs[s] = 1;
+                                    table[s] = 1;
                                 }
                             }
                         }
+                        verbs = table;
                     }
                 }
             }

@@ -17,13 +17,21 @@ namespace Clusters
         private const string sp5 = "";
 
         /// <summary>
-        /// Escapes only backslash and double quote. It is applied to titles; IDs are written as
-        /// they are.
+        /// Escapes backslash, double quote and control characters. It is applied to titles; IDs are
+        /// written as they are.
         /// </summary>
         private static string Escape(string text)
         {
             if (text == null) return text;
-            return text.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            StringBuilder sb = new StringBuilder();
+            foreach (char ch in text.Replace("\\", "\\\\").Replace("\"", "\\\""))
+            {
+                if (ch < ' ')
+                    sb.Append("\\u" + ((int)ch).ToString("x4"));
+                else
+                    sb.Append(ch);
+            }
+            return sb.ToString();
         }
 
         private static string GetLanguageOut(ValtaBex valtaBex)

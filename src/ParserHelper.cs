@@ -73,9 +73,9 @@ namespace Clusters
         }
 
         /// <summary>
-        /// Finds key, then the next "content=" after it, and collects characters up to '&gt;' while
-        /// dropping every quote. A trailing '/' before '&gt;' is cut off. Returns null when nothing
-        /// is found or the value is blank.
+        /// Finds key, then the next "content=" after it, and collects characters up to '&gt;' or
+        /// the quote that opened the value, dropping every other quote. A trailing '/' before
+        /// '&gt;' is cut off. Returns null when nothing is found or the value is blank.
         /// </summary>
         public static string GetContent(string attributes, string key)
         {
@@ -90,6 +90,8 @@ namespace Clusters
                     for (int i = index + 8; i < attributes.Length; i++)
                     {
                         char ch = attributes[i];
+                        if (i > index + 8 && ch == attributes[index + 8] && (ch == '"' || ch == '\''))
+                            break;
                         switch (ch)
                         {
                             case '"':
@@ -106,7 +108,7 @@ namespace Clusters
                     }
                     if (text == null)
                         return null;
-                    text = text.Replace("&quot", "").Replace("&amp", "");
+                    text = text.Replace("&quot;", "").Replace("&amp;", "&");
                     text = text.Trim();
                     if (text == "")
                         return null;
@@ -121,6 +123,8 @@ namespace Clusters
         /// </summary>
         public static bool IsNewsUrl(string url)
         {
+            if (url == null)
+                return false;
             var res = url.ToLower();
             for (int i = 0; i < newsData.Length; i++)
             {
@@ -133,15 +137,19 @@ namespace Clusters
         public static string GetDomain(string url)
         {
             string domain = null;
-            int i = url.IndexOf('.');
+            int i = url == null ? -1 : url.IndexOf('.');
             if (i > 0)
             {
                 for (int j = i + 1; j < url.Length; j++)
                 {
                     char ch = url[j];
-                    if (IsOperatorChar(ch))
+                    // Each dot of the host starts its next part, so the top-level domain is kept.
+                    if (ch == '.')
+                        domain = null;
+                    else if (IsOperatorChar(ch))
                         return domain;
-                    domain += ch;
+                    else
+                        domain += ch;
                 }
             }
             return domain;

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.Json;
 using Xunit;
@@ -68,8 +69,10 @@ namespace Clusters.Tests
                 folder.Add("bank.html", "https://www.example.com/world/1", Bank, BankText, "Bank warns");
                 folder.Add("howto.html", "https://www.example.com/home/2", "How to bake good bread at home in ten simple steps",
                     "A simple guide with flour, water, salt and yeast for beginners who want to bake at home", "How to bake bread");
+                folder.Add("nourl.html", "", Bank, BankText, "Bank warns");
 
-                Assert.Equal(new[] { "bank.html" }, PageFolder.Articles(folder.Run(Command.News)[0]));
+                Assert.Equal(new[] { "bank.html", "nourl.html" }, PageFolder.Articles(folder.Run(Command.News)[0]).OrderBy(a => a));
+                Assert.Equal(new[] { "bank.html", "nourl.html" }, PageFolder.Articles(folder.Run(Command.News, true)[0]).OrderBy(a => a));
             }
         }
 
@@ -138,6 +141,38 @@ namespace Clusters.Tests
 
                 Assert.Equal(new[] { "s0.html", "s1.html", "s2.html" }, PageFolder.Articles(thread).OrderBy(a => a));
                 Assert.Contains("Grindavik", thread.GetProperty("title").GetString());
+            }
+        }
+
+        [Fact]
+        public void ThreadsListEveryArticleInOneThreadOnly()
+        {
+            const string letters = "bcdfghjklmnprstvz";
+            const string url = "https://www.example.com/news/1";
+            Func<int, int, string> words = (start, count) => string.Join(" ", Enumerable.Range(start, count)
+                .Select(n => "q" + letters[n % 17] + "a" + letters[n / 17 % 17] + "o" + letters[n / 289 % 17] + "ex"));
+            // The workers take the short pages a, the middle pages c and the long pages b; each b
+            // holds the words of its a and its c, so two or three workers reach it at once. Words
+            // shared by a third of the pages make each worker's search long.
+            for (int run = 0; run < 3; run++)
+            {
+                using (PageFolder folder = new PageFolder())
+                {
+                    for (int i = 0; i < 150; i++)
+                    {
+                        string dir = "d" + i % 8;
+                        string frame = "Officials said on Monday that the city council will review " + words(4200 + i % 3 * 3, 3) + " ";
+                        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder.Path, dir));
+                        folder.Add(dir + "/a" + i + ".html", url, frame + words(i * 28, 12), "", "");
+                        folder.Add(dir + "/c" + i + ".html", url, frame + words(i * 28 + 12, 16), "", "");
+                        folder.Add(dir + "/b" + i + ".html", url, frame + words(i * 28, 28), "", "");
+                    }
+
+                    string[] listed = folder.Run(Command.Threads).EnumerateArray().SelectMany(PageFolder.Articles).ToArray();
+
+                    Assert.NotEmpty(listed);
+                    Assert.Equal(listed.Distinct(), listed);
+                }
             }
         }
 

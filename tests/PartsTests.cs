@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -22,16 +23,17 @@ namespace Clusters.Tests
         public void ParserHelperReadsMetaContent()
         {
             Assert.Equal("Rain in Paris", ParserHelper.GetContent("<meta property=\"og:title\" content=\"Rain in Paris\"/>", "og:title"));
-            Assert.Equal("a b", ParserHelper.GetContent("property='og:title' content='a &quotb&quot'", "og:title"));
+            Assert.Equal("a b", ParserHelper.GetContent("property='og:title' content='a &quot;b&quot;'", "og:title"));
+            Assert.Equal("Rain", ParserHelper.GetContent("property=\"og:title\" content=\"Rain\" itemprop=\"headline\"", "og:title"));
             Assert.Null(ParserHelper.GetContent("property=\"og:title\" content=\" \"", "og:title"));
             Assert.Null(ParserHelper.GetContent("property=\"og:url\" content=\"x\"", "og:title"));
         }
 
         [Fact]
-        public void ParserHelperTakesDomainAfterFirstDot()
+        public void ParserHelperTakesTopLevelDomain()
         {
             Assert.Equal("ru", ParserHelper.GetDomain("https://lenta.ru/news/1"));
-            Assert.Equal("example", ParserHelper.GetDomain("https://www.example.com/a"));
+            Assert.Equal("com", ParserHelper.GetDomain("https://www.example.com/a"));
             Assert.Null(ParserHelper.GetDomain("localhost"));
         }
 
@@ -120,6 +122,52 @@ namespace Clusters.Tests
 
             Assert.Contains("usage: valtabex", output.ToString());
             Assert.DoesNotContain("[", output.ToString());
+        }
+
+        /// <summary>
+        /// Runs work on count threads of their own, which start it at once.
+        /// </summary>
+        private static void RunAtOnce(int count, Action<int> work)
+        {
+            Barrier barrier = new Barrier(count);
+            Thread[] threads = Enumerable.Range(0, count).Select(k => new Thread(() =>
+            {
+                barrier.SignalAndWait();
+                work(k);
+            })).ToArray();
+            Array.ForEach(threads, t => t.Start());
+            Array.ForEach(threads, t => t.Join());
+        }
+
+        [Fact]
+        public void CellCountsWordsAddedFromSeveralThreads()
+        {
+            Cell cell = new Cell("park", new LanguageInspectorEn());
+            Document[] documents = Enumerable.Range(0, 1000).Select(i => new Document("p.html", "en", null, null, DateTime.MinValue, i)).ToArray();
+
+            RunAtOnce(4, k =>
+            {
+                for (int i = 0; i < 250000; i++)
+                    cell.Add(documents[i % 1000]);
+            });
+
+            Assert.Equal(1000000, cell.OccurrenceNumber);
+            Assert.Equal(1000, cell.Documents.Count);
+        }
+
+        [Fact]
+        public void InspectorListsAreWholeForThreadsThatAskFirstAtOnce()
+        {
+            WordsCombination title = WordsCombination.Parse("Mayor says");
+            for (int i = 0; i < 300; i++)
+            {
+                LanguageInspector en = new LanguageInspectorEn();
+                bool[] found = new bool[4];
+
+                RunAtOnce(4, k => found[k] = en.IsStopWord("the") && en.IsNews(title));
+
+                Assert.All(found, Assert.True);
+            }
         }
 
         [Fact]
