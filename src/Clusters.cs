@@ -612,7 +612,7 @@ namespace Clusters
             this.type = type;
         }
 
-        public ElementType GetElemtType()
+        public ElementType GetElementType()
         {
             return type;
         }

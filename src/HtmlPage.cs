@@ -11,7 +11,7 @@ namespace Clusters
     public class HtmlElement : WordsCombination
     {
         public readonly string name;
-        private bool ignoryData;
+        private bool ignoreData;
         private string attributes;
         private bool attributesClosed = false;
         private HtmlElement parent;
@@ -20,10 +20,10 @@ namespace Clusters
         /// </summary>
         private float weight = -1;
 
-        public HtmlElement(string name, bool ignoryData)
+        public HtmlElement(string name, bool ignoreData)
         {
             this.name = name;
-            this.ignoryData = ignoryData;
+            this.ignoreData = ignoreData;
         }
 
         public float Weight
@@ -76,7 +76,7 @@ namespace Clusters
 
         public override void Add(char ch)
         {
-            if (!ignoryData)
+            if (!ignoreData)
             {
                 if (attributesClosed)
                 {
@@ -451,7 +451,7 @@ namespace Clusters
                     if (text != null)
                     {
                         HtmlElement newElement = element;
-                        element = new HtmlElement(text, ParserHelper.IsIgnoryTag(text));
+                        element = new HtmlElement(text, ParserHelper.IsIgnoredTag(text));
                         element.Parent = newElement;
                         newElement.Elements.Add(element);
 

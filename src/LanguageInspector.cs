@@ -317,7 +317,7 @@ namespace Clusters
             return false;
         }
 
-        void CalculateCatigoryes(int startIndex, int count, bool chapters)
+        void CalculateCategories(int startIndex, int count, bool chapters)
         {
             for (int i = startIndex; i < startIndex + count; i++)
             {
@@ -330,7 +330,7 @@ namespace Clusters
         /// remainder. Then every document, or with chapters every busy document's chapter, left
         /// without a category goes to the "other" category, made on the first call.
         /// </summary>
-        public void CalculateCatigoryes(bool chapters)
+        public void CalculateCategories(bool chapters)
         {
             CategoryCalc cg = null;
             if (categories == null)
@@ -351,19 +351,19 @@ namespace Clusters
             var count = categories.Count / 4;
             tp.Add(0, delegate (object param)
             {
-                CalculateCatigoryes(0, count, chapters);
+                CalculateCategories(0, count, chapters);
             });
             tp.Add(0, delegate (object param)
             {
-                CalculateCatigoryes(count, count, chapters);
+                CalculateCategories(count, count, chapters);
             });
             tp.Add(0, delegate (object param)
             {
-                CalculateCatigoryes(count * 2, count, chapters);
+                CalculateCategories(count * 2, count, chapters);
             });
             tp.Add(0, delegate (object param)
             {
-                CalculateCatigoryes(count * 3, categories.Count - count * 3, chapters);
+                CalculateCategories(count * 3, categories.Count - count * 3, chapters);
             });
             tp.Wait();
 
@@ -625,7 +625,7 @@ namespace Clusters
             // Second pass attaches free documents sharing a chapter's cells when their similarity
             // to its top-weight document passes the threshold. Chapters that grew are re-sorted
             // once at the end.
-            Hash<Chapter, Chapter> deffered = new Hash<Chapter, Chapter>();
+            Hash<Chapter, Chapter> deferred = new Hash<Chapter, Chapter>();
             foreach (var ch in chapters)
             {
                 for (int i = 0; i < ch.Cells.Count; i++)
@@ -642,14 +642,14 @@ namespace Clusters
                             {
                                 ch.Documents.Add(doc);
                                 doc.Chapter = ch;
-                                deffered.Add(ch, ch);
+                                deferred.Add(ch, ch);
                             }
                         }
                     }
                 }
             }
 
-            foreach (Chapter ch in deffered)
+            foreach (Chapter ch in deferred)
                 ch.Documents.Sort(this);
         }
 

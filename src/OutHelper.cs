@@ -245,7 +245,7 @@ namespace Clusters
         /// <summary>
         /// A command outside the five known ones gives null.
         /// </summary>
-        public static string GetOtput(ValtaBex valtaBex)
+        public static string GetOutput(ValtaBex valtaBex)
         {            
             switch (valtaBex.GetCommand())
             {

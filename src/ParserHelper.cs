@@ -7,7 +7,7 @@ namespace Clusters
         /// Operator enum. Each enum value must fit in a byte.
         /// </summary>
         static byte[] operators;
-        static string[] ignoryTags = { "img"};
+        static string[] ignoredTags = { "img"};
         static string[] newsData = { "news", "novost", "today", "media",
             "theguardian", "politic", "sport", "gadget", "auto", "attach",
             "market", "financ", "busi", "economi", "legisl", "incid",
@@ -26,11 +26,11 @@ namespace Clusters
 
         }
 
-        public static bool IsIgnoryTag(string name)
+        public static bool IsIgnoredTag(string name)
         {
-            for (int i = 0; i < ignoryTags.Length; i++)
+            for (int i = 0; i < ignoredTags.Length; i++)
             {
-                if (ignoryTags[i] == name)
+                if (ignoredTags[i] == name)
                     return true;
             }
             return false;

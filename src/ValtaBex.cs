@@ -244,7 +244,7 @@ namespace Clusters
         /// categories[j], named with the ID of the first language that has it. This relies on all
         /// languages listing their categories in the same order.
         /// </summary>
-        private void CategoryUniuonDocuments()
+        private void CategoryUnionDocuments()
         {
             categories = new List<Category>();
             for (int i = 0; i < languages.Count; i++)
@@ -273,7 +273,7 @@ namespace Clusters
         /// Applies the same positional merge to chapters and also collects all chapters into one
         /// list; both are sorted with Chapter.CompareTo.
         /// </summary>
-        private void CategoryUniuonChapters()
+        private void CategoryUnionChapters()
         {
             chapters = new List<Chapter>();
             categories = new List<Category>();
@@ -354,11 +354,11 @@ namespace Clusters
                         // One job per language, so languages are processed in parallel.
                         pool.Add(inspector, delegate (object param)
                         {
-                            (param as LanguageInspector).CalculateCatigoryes(false);
+                            (param as LanguageInspector).CalculateCategories(false);
                         });
                     }
                     pool.Wait();
-                    CategoryUniuonDocuments();
+                    CategoryUnionDocuments();
                     break;
                 case Command.Threads:
                     for (int i = 0; i < languages.Count; i++)
@@ -379,19 +379,19 @@ namespace Clusters
                     for (int i = 0; i < languages.Count; i++)
                     {
                         LanguageInspector inspector = languages[i];
-                        // CategoryUniuonChapters later reads both the chapters and the category
+                        // CategoryUnionChapters later reads both the chapters and the category
                         // chapters this job produces.
                         pool.Add(inspector, delegate (object param)
                         {
                             (param as LanguageInspector).CalculateThreads();
-                            (param as LanguageInspector).CalculateCatigoryes(true);
+                            (param as LanguageInspector).CalculateCategories(true);
                         });
                     }
                     pool.Wait();
-                    CategoryUniuonChapters();
+                    CategoryUnionChapters();
                     break;
             }
-            return OutHelper.GetOtput(this);
+            return OutHelper.GetOutput(this);
         }
     }
 }
