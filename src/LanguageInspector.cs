@@ -481,9 +481,9 @@ namespace Clusters
 
         static int minCount = 4;
         static int maxCount = 30;
-        static float maxPorog = 1f;
-        static float minPorog = 0.3f;
-        static float dPorog = maxPorog - minPorog;
+        static float maxThreshold = 1f;
+        static float minThreshold = 0.3f;
+        static float dThreshold = maxThreshold - minThreshold;
         static int dmaxCount = maxCount - minCount;
 
         /// <summary>
@@ -491,13 +491,13 @@ namespace Clusters
         /// gives 1 - 13 * 0.7 / 26 = 0.65. Below 4 cells rcount is negative and the threshold rises
         /// above 1.
         /// </summary>
-        static float GetPorog(IDict<Cell> cells1, IDict<Cell> cells2)
+        static float GetThreshold(IDict<Cell> cells1, IDict<Cell> cells2)
         {
             int count = Math.Min(cells1.Count, cells2.Count);
 
             int rcount = Math.Min(dmaxCount, count - minCount);
 
-            return maxPorog - rcount * dPorog / dmaxCount;
+            return maxThreshold - rcount * dThreshold / dmaxCount;
         }
 
         /// <summary>
@@ -555,10 +555,10 @@ namespace Clusters
                             var document = d.document;
                             if (d.wordsCount >= minCount && !document.IsBusy)
                             {
-                                float porog = GetPorog(document.Cells, doc.Cells);
+                                float threshold = GetThreshold(document.Cells, doc.Cells);
                                 // Share of the smaller cell set covered by common heavy cells, e.g.
                                 // 6 shared of 10 is 0.6.
-                                if ((float)d.wordsCount / Math.Min(document.Cells.Count, doc.Cells.Count) > porog)
+                                if ((float)d.wordsCount / Math.Min(document.Cells.Count, doc.Cells.Count) > threshold)
                                 {
                                     Compare(doc.Cells, document.Cells, chapter.Cells, minCount);
 
@@ -636,9 +636,9 @@ namespace Clusters
                         var doc = cell.Documents[j];
                         if (!doc.IsBusy && doc.Cells.Count >= minCount)
                         {
-                            float porog = 1 * GetPorog(ch.TopWeightDocument.Cells, doc.Cells);
+                            float threshold = 1 * GetThreshold(ch.TopWeightDocument.Cells, doc.Cells);
                             var compareWeight = Compare(ch.TopWeightDocument.Cells, doc.Cells, null, minCount);
-                            if (compareWeight > porog)
+                            if (compareWeight > threshold)
                             {
                                 ch.Documents.Add(doc);
                                 doc.Chapter = ch;
@@ -668,9 +668,9 @@ namespace Clusters
                     bool found = false;
                     foreach (var ch1 in res)
                     {
-                        float porog = 1 * GetPorog(ch1.TopWeightDocument.Cells, ch.TopWeightDocument.Cells);
+                        float threshold = 1 * GetThreshold(ch1.TopWeightDocument.Cells, ch.TopWeightDocument.Cells);
                         var compareWeight = Compare(ch1.TopWeightDocument.Cells, ch.TopWeightDocument.Cells, null, minCount);
-                        if (compareWeight > porog)
+                        if (compareWeight > threshold)
                         {
                             ch1.Union(ch);
                             ch1.Documents.Sort(this);
