@@ -163,7 +163,7 @@ namespace Clusters
         /// Returns the name of the highest probability; ties keep the first profile. profiles must
         /// not be empty.
         /// </summary>
-        string SortProbs(double[] probs, string text)
+        string MaxProbName(double[] probs, string text)
         {
             int maxIndex = -1;
             double maxValue = Double.MinValue;
@@ -237,7 +237,7 @@ namespace Clusters
                 }
             }
 
-            string name = SortProbs(probs, text);
+            string name = MaxProbName(probs, text);
 
             return name;
         }

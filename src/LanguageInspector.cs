@@ -23,7 +23,7 @@ namespace Clusters
         List<Document> documents = new List<Document>();
         List<CategoryCalc> categories;
         List<Chapter> chapters;
-        object async = new object();
+        object sync = new object();
 
         protected LanguageInspector(string id)
         {
@@ -104,7 +104,7 @@ namespace Clusters
         {
             if (stopWords == null)
             {
-                lock (async)
+                lock (sync)
                 {
                     if (stopWords == null)
                     {
@@ -136,7 +136,7 @@ namespace Clusters
         {
             if (verbs == null)
             {
-                lock (async)
+                lock (sync)
                 {
                     if (verbs == null)
                     {
@@ -546,7 +546,7 @@ namespace Clusters
                     // Workers of other slices reach the same documents through shared cells, so
                     // the seed and the documents that join it are claimed under one lock, each
                     // only while still free.
-                    lock (async)
+                    lock (sync)
                     {
                         if (doc.IsBusy)
                             continue;

@@ -12,7 +12,7 @@ namespace Clusters
     public class LanguageInspectorEn : LanguageInspector
     {
         private Dictionary<string, int> verbs;
-        object async = new object();
+        object sync = new object();
 
         public LanguageInspectorEn()
             : base("en")
@@ -28,7 +28,7 @@ namespace Clusters
         {
             if (verbs == null)
             {
-                lock (async)
+                lock (sync)
                 {
                     if (verbs == null)
                     {

@@ -53,8 +53,8 @@ namespace Clusters
             }
 
             DateTime time = DateTime.Now;
-            ValtaBex tg = new ValtaBex(directory, command, titleMode);
-            string output = tg.Execute();
+            ValtaBex valtaBex = new ValtaBex(directory, command, titleMode);
+            string output = valtaBex.Execute();
             TimeSpan span = DateTime.Now - time;
             Console.Write(output);
         }
