@@ -160,7 +160,7 @@ namespace Clusters
         {
             get
             {
-                return 1 - ((float)occurrenceNumber / (float)inspector.MaxOccurrence);
+                return 1 - ((float)occurrenceNumber / inspector.MaxOccurrence);
             }
         }    
 
@@ -326,8 +326,7 @@ namespace Clusters
             {
                 return 0;
             }
-            int res = 0;
-            res = Compare(this, c);
+            int res = Compare(this, c);
             if (res != 0) return res;
             res = Compare(c, this);
             if (res != 0) return -res;
@@ -531,7 +530,7 @@ namespace Clusters
                             Word word = titleWords.Elements[i] as Word;
                             string str = insp.Porter.Transform(word.Text);
                             Cell cell = insp.Cells[str];
-                            if (cell != null && (float)cell.OccurrenceNumber / (float)sourceItems <= maxScore)
+                            if (cell != null && (float)cell.OccurrenceNumber / sourceItems <= maxScore)
                             {
                                 counter++;
                                 if (chapter.Cells.Contains(cell))
@@ -542,7 +541,7 @@ namespace Clusters
                         }
                         if (counter > 0)
                         {
-                            numberOfMatches = (float)maxCounter / (float)counter;
+                            numberOfMatches = (float)maxCounter / counter;
                         }                        
                     }
                 }
@@ -581,9 +580,9 @@ namespace Clusters
         public int CompareTo(Document d)
         {
             int res = 0;
-            if (((TimeSpan)(d.time - time)).TotalDays >= 1)
+            if ((d.time - time).TotalDays >= 1)
                 return 1;
-            if (((TimeSpan)(time - d.time)).TotalDays >= 1)
+            if ((time - d.time).TotalDays >= 1)
                 return -1;
             if (chapter != null)
             {

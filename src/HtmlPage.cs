@@ -397,9 +397,7 @@ namespace Clusters
                 char ch = data[i];
                 if (ParserHelper.IsOperatorChar(ch))
                 {
-                    // unchecked keeps the char-to-enum cast from ever throwing; IsOperatorChar has
-                    // already limited which chars get here.
-                    Operator op = unchecked((Operator)ch);
+                    Operator op = (Operator)ch;
                     switch (op)
                     {
                         case Operator.Less:

@@ -237,9 +237,7 @@ namespace Clusters
                 }
             }
 
-            string name = MaxProbName(probs, text);
-
-            return name;
+            return MaxProbName(probs, text);
         }
 
         public readonly static LangDetector Instance = new LangDetector();

@@ -507,9 +507,6 @@ namespace Clusters
         /// </summary>
         List<Chapter> CalcThreads(int startIndex, int count)
         {
-
-            int minCount = 4;
-
             List<Chapter> res = new List<Chapter>();
 
             for (int i = startIndex; i < startIndex + count; i++)
@@ -636,7 +633,7 @@ namespace Clusters
                         var doc = cell.Documents[j];
                         if (!doc.IsBusy && doc.Cells.Count >= minCount)
                         {
-                            float threshold = 1 * GetThreshold(ch.TopWeightDocument.Cells, doc.Cells);
+                            float threshold = GetThreshold(ch.TopWeightDocument.Cells, doc.Cells);
                             var compareWeight = Compare(ch.TopWeightDocument.Cells, doc.Cells, null, minCount);
                             if (compareWeight > threshold)
                             {
@@ -668,7 +665,7 @@ namespace Clusters
                     bool found = false;
                     foreach (var ch1 in res)
                     {
-                        float threshold = 1 * GetThreshold(ch1.TopWeightDocument.Cells, ch.TopWeightDocument.Cells);
+                        float threshold = GetThreshold(ch1.TopWeightDocument.Cells, ch.TopWeightDocument.Cells);
                         var compareWeight = Compare(ch1.TopWeightDocument.Cells, ch.TopWeightDocument.Cells, null, minCount);
                         if (compareWeight > threshold)
                         {

@@ -52,10 +52,8 @@ namespace Clusters
                 }
             }
 
-            DateTime time = DateTime.Now;
             ValtaBex valtaBex = new ValtaBex(directory, command, titleMode);
             string output = valtaBex.Execute();
-            TimeSpan span = DateTime.Now - time;
             Console.Write(output);
         }
     }
