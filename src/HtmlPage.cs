@@ -275,9 +275,9 @@ namespace Clusters
         }
 
         /// <summary>
-        /// Returns true to stop parsing. Without a language the parse carries on. For Languages the
-        /// head is enough. For News, a page found to be news needs no more; for later commands the
-        /// parse always stops here.
+        /// Returns false to stop parsing at the end of the head. A page without a language stops
+        /// here, and so does every page for Languages and a page found to be news for News; later
+        /// commands read on into the body.
         /// </summary>
         private bool TestCommand()
         {
